@@ -39,9 +39,9 @@ internal class Updater
 
     public Updater(string baseDir, string baseUrl)
     {
-        // The trailing backslash keeps the StartsWith check in LocalPath from accepting a sibling
+        // The trailing separator keeps the StartsWith check in LocalPath from accepting a sibling
         // folder: with base "C:\Game\", the path "C:\Game2\x" does not match.
-        this.baseDir = Path.GetFullPath(baseDir).TrimEnd('\\') + "\\";
+        this.baseDir = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         this.baseUrl = baseUrl;
         this.cachePath = Path.Combine(baseDir, "launcher.cache");
     }
@@ -344,8 +344,8 @@ internal class Updater
 
     private string LocalPath(Entry entry)
     {
-        string path = Path.GetFullPath(Path.Combine(baseDir, entry.Path.Replace('/', '\\')));
-        // Paths that resolve outside baseDir, such as "..\x", throw here. The whole run stops
+        string path = Path.GetFullPath(Path.Combine(baseDir, entry.Path.Replace('/', Path.DirectorySeparatorChar)));
+        // Paths that resolve outside baseDir, such as "../x", throw here. The whole run stops
         // rather than skipping the entry.
         if (!path.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) throw new Exception("Caminho invalido na lista de arquivos: " + entry.Path);
         return path;

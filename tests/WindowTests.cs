@@ -38,6 +38,18 @@ public class WindowTests {
 	}
 
 	[Fact]
+	public void TheWindowDragsByItsBackgroundAndCloses() {
+		using (TempDir dir = new TempDir())
+		using (new RegistryGuard()) {
+			MainForm form = Gui.Open(dir.Path, true, null);
+			Gui.Mouse(form, "OnMouseDown", 500, 300);
+			Assert.True(form.Visible);
+			Gui.Click(Gui.All<SkinButton>(form).Single(b => b.Bounds == Ui.Close));
+			Assert.True(form.IsDisposed);
+		}
+	}
+
+	[Fact]
 	public void ADotMovesTheSlideshowToItsSlide() {
 		using (TempDir dir = new TempDir())
 		using (new RegistryGuard()) {
