@@ -100,6 +100,8 @@ int WritePrivateProfileString(const uint16_t *wsection, const uint16_t *wkey, co
 		size_t next = end < size ? end + 1 : end;
 		size_t stop = end > pos && text[end - 1] == '\r' ? end - 1 : end;
 		const char *s = text + pos;
+		/* A UTF-8 byte order mark, which Mono's Encoding.Default writes, is no part of the first line. */
+		if (pos == 0 && size >= 3 && memcmp(s, "\xEF\xBB\xBF", 3) == 0) s += 3;
 		while (s < text + stop && (*s == ' ' || *s == '\t')) s++;
 		if (s < text + stop && *s == '[') {
 			if (in_section) break;

@@ -131,7 +131,7 @@ public class UpdaterTests {
 			site.Publish();
 			site.Root.File("ajustes.txt", "1|Settings.ini|AntiLag|ReduceMemory|1\n2|Settings.ini|AutoLogin|SaveData|1\n" +
 				"// a comment\n3|Settings.ini|Video|Mode|2\n4|missing.ini|A|B|C\n");
-			game.File("Settings.ini", "[antilag]\r\nREDUCEMEMORY = 0\r\n\r\n[AutoLogin]\r\nUserName=x\r\n\r\n[AntiLag]\r\nReduceMemory=5");
+			game.File("Settings.ini", "\uFEFF[antilag]\r\nREDUCEMEMORY = 0\r\n\r\n[AutoLogin]\r\nUserName=x\r\n\r\n[AntiLag]\r\nReduceMemory=5");
 			new Updater(game.Path, site.Url).Run();
 			string expected = "[antilag]\r\nReduceMemory=1\r\n\r\n[AutoLogin]\r\nUserName=x\r\nSaveData=1\r\n\r\n" +
 				"[AntiLag]\r\nReduceMemory=5\r\n[Video]\r\nMode=2\r\n";

@@ -1,0 +1,1 @@
+{"up": true, "online": 128}
