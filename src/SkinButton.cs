@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -6,7 +5,7 @@ using System.Windows.Forms;
 /// A button painted from the skin: the parent's backdrop, the art "Art.png" ("Art-pressed.png"
 /// while pressed), a glyph and an outlined caption.
 /// </summary>
-internal class SkinButton : Control {
+internal class SkinButton : ThemedControl {
 	public string Art;
 	public bool HasPressedArt = true;
 	public Glyph Glyph;
@@ -15,13 +14,7 @@ internal class SkinButton : Control {
 	/// </summary>
 	public bool Primary;
 
-	private bool active, hover, pressed;
-
-	public SkinButton() {
-		SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw |
-			ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-		Cursor = Cursors.Hand;
-	}
+	private bool active;
 
 	/// <summary>
 	/// Shown brighter, as on hover, while set: the button of an open drawer.
@@ -30,12 +23,6 @@ internal class SkinButton : Control {
 		get { return active; }
 		set { active = value; Invalidate(); }
 	}
-
-	protected override void OnMouseEnter(EventArgs e) { hover = true; Invalidate(); base.OnMouseEnter(e); }
-	protected override void OnMouseLeave(EventArgs e) { hover = false; pressed = false; Invalidate(); base.OnMouseLeave(e); }
-	protected override void OnMouseDown(MouseEventArgs e) { pressed = true; Invalidate(); base.OnMouseDown(e); }
-	protected override void OnMouseUp(MouseEventArgs e) { pressed = false; Invalidate(); base.OnMouseUp(e); }
-	protected override void OnEnabledChanged(EventArgs e) { Cursor = Enabled ? Cursors.Hand : Cursors.Default; Invalidate(); base.OnEnabledChanged(e); }
 
 	protected override void OnPaint(PaintEventArgs e) {
 		Graphics g = e.Graphics;

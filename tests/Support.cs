@@ -97,6 +97,13 @@ internal static class Gui {
 		Raise(control, handler, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
 	}
 
+	/// <summary>
+	/// A private field of the window, for what it shows only as painted text.
+	/// </summary>
+	public static object Field(MainForm form, string name) {
+		return typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+	}
+
 	public static bool Pump(Func<bool> done, int milliseconds = 8000) {
 		DateTime until = DateTime.Now.AddMilliseconds(milliseconds);
 		while (!done()) {

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
 using Xunit;
 
 public class UpdaterTests {
@@ -204,7 +202,7 @@ public class UpdaterTests {
 			Assert.True(Gui.Pump(() => recheck.Enabled));
 			Assert.False(play.Enabled);
 			Assert.Equal("Erro: Lista de arquivos do servidor esta invalida.",
-				typeof(MainForm).GetField("statusText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+				Gui.Field(form, "statusText"));
 			form.Close();
 		}
 	}
