@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
@@ -62,6 +63,33 @@ public class ControlsTests {
 			Assert.Equal(1, strip.SelectedIndex);
 			Gui.Raise(strip, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 2, 10, 0));
 			Assert.Equal(0, strip.SelectedIndex);
+		}
+	}
+
+	[Fact]
+	public void PatchNotesScrollByWheelAndDragWithinTheirLength() {
+		using (Form form = new Form())
+		using (PatchNotesView view = new PatchNotesView { Bounds = new Rectangle(0, 0, 300, 200) }) {
+			form.Controls.Add(view);
+			form.Show();
+			view.SetNotes(PatchNotesParser.Parse(string.Concat(Enumerable.Repeat("# 1.0|01/12|T\n+ a\n* b\n! c\n", 10))));
+			// The length is known after a paint.
+			Assert.True(Gui.Pump(() => (int)Gui.Field(view, "contentHeight") > 0));
+			int max = (int)Gui.Field(view, "contentHeight") - view.Height;
+			Assert.True(max > 60);
+
+			Gui.Raise(view, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120));
+			Assert.Equal(60, Gui.Field(view, "scroll"));
+			Gui.Raise(view, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 240));
+			Assert.Equal(0, Gui.Field(view, "scroll"));
+
+			// A drag at the right edge: the whole track covers the whole length, and no further.
+			Gui.Mouse(view, "OnMouseDown", 298, 10);
+			Gui.Mouse(view, "OnMouseMove", 298, 1000);
+			Assert.Equal(max, Gui.Field(view, "scroll"));
+			Gui.Mouse(view, "OnMouseUp", 298, 1000);
+			Gui.Mouse(view, "OnMouseMove", 298, 10);
+			Assert.Equal(max, Gui.Field(view, "scroll"));
 		}
 	}
 }

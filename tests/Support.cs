@@ -98,10 +98,10 @@ internal static class Gui {
 	}
 
 	/// <summary>
-	/// A private field of the window, for what it shows only as painted text.
+	/// A private field, for what a control shows only as painted pixels or text.
 	/// </summary>
-	public static object Field(MainForm form, string name) {
-		return typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+	public static object Field(Control control, string name) {
+		return control.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
 	}
 
 	public static bool Pump(Func<bool> done, int milliseconds = 8000) {

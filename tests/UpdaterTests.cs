@@ -191,6 +191,8 @@ public class UpdaterTests {
 			SkinButton play = Gui.Button(form, "JOGAR"), recheck = Gui.Button(form, "Re-check");
 			Assert.True(play.Enabled);
 			Assert.Contains("a.txt|4|", game.Read("launcher.cache"));
+			// The site has no patchnotes.txt.
+			Assert.Equal("Não foi possível carregar o patch notes.", Gui.Field(Gui.All<PatchNotesView>(form).Single(), "message"));
 
 			Write(game, "a.txt", "bbbb");
 			Gui.Click(recheck);
