@@ -36,8 +36,7 @@ internal sealed class TempDir : IDisposable {
 /// that did not exist are deleted again from the first missing parent down.
 /// </summary>
 internal sealed class RegistryGuard : IDisposable {
-	public const string Layers = @"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers";
-	static readonly string[] Paths = { @"Software\Webzen\Mu\Config", @"Software\CalroRia\Launcher", Layers };
+	static readonly string[] Paths = { Const(typeof(GameSettings), "KeyPath"), @"Software\CalroRia\Launcher", Const(typeof(Dep), "LayersKey") };
 	readonly Dictionary<string, Dictionary<string, object>> saved = new Dictionary<string, Dictionary<string, object>>();
 	readonly List<string> created = new List<string>();
 
@@ -56,6 +55,10 @@ internal sealed class RegistryGuard : IDisposable {
 				saved[path] = values;
 			}
 		}
+	}
+
+	static string Const(Type type, string name) {
+		return (string)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 	}
 
 	static string FirstMissing(string path) {
