@@ -12,9 +12,9 @@ public class ControlsTests {
 		Assert.Equal(2, selector.SelectedIndex);
 		selector.SelectedIndex = -1;
 		Assert.Equal(2, selector.SelectedIndex);
-		Gui.Raise(selector, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 80, 5, 0));
+		Gui.Mouse(selector, "OnMouseClick", 80, 5);
 		Assert.Equal(0, selector.SelectedIndex);
-		Gui.Raise(selector, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 10, 5, 0));
+		Gui.Mouse(selector, "OnMouseClick", 10, 5);
 		Assert.Equal(2, selector.SelectedIndex);
 	}
 
@@ -56,12 +56,12 @@ public class ControlsTests {
 			form.Controls.Add(strip);
 			form.Show();
 			int second = TextRenderer.MeasureText("Um", Theme.Tab).Width + 22 + 3;
-			Gui.Raise(strip, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, second, 10, 0));
+			Gui.Mouse(strip, "OnMouseClick", second, 10);
 			Assert.Equal(1, strip.SelectedIndex);
 			// The gap between tabs hits nothing.
-			Gui.Raise(strip, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, second - 10, 10, 0));
+			Gui.Mouse(strip, "OnMouseClick", second - 10, 10);
 			Assert.Equal(1, strip.SelectedIndex);
-			Gui.Raise(strip, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 2, 10, 0));
+			Gui.Mouse(strip, "OnMouseClick", 2, 10);
 			Assert.Equal(0, strip.SelectedIndex);
 		}
 	}
