@@ -914,8 +914,10 @@ internal class MainForm : Form, IBackdrop
             updater.Progress = delegate(string text, int percent, string detail)
             {
                 // Progress arrives on the worker thread and is posted to the UI thread before
-                // touching any state.
-                BeginInvoke(new MethodInvoker(delegate() { SetStatus(text, percent, detail); }));
+                // touching any state. BeginInvoke throws once the window is closed, and the report
+                // is dropped.
+                try { BeginInvoke(new MethodInvoker(delegate() { SetStatus(text, percent, detail); })); }
+                catch { }
             };
             try
             {
@@ -949,14 +951,20 @@ internal class MainForm : Form, IBackdrop
             {
                 // Network failures get a short message; other errors show their own text.
                 string message = (ex is System.Net.WebException) ? "Não foi possível falar com o servidor." : ex.Message;
-                BeginInvoke(new MethodInvoker(delegate()
+                // Once the window is closed, a BeginInvoke above throws into this catch and this
+                // one throws too, so it is dropped.
+                try
                 {
-                    updating = false;
-                    SetStatus("Erro: " + message, 0, "");
-                    // Only Re-check comes back after an error. Play stays disabled because ready
-                    // is still false.
-                    recheckButton.Enabled = true;
-                }));
+                    BeginInvoke(new MethodInvoker(delegate()
+                    {
+                        updating = false;
+                        SetStatus("Erro: " + message, 0, "");
+                        // Only Re-check comes back after an error. Play stays disabled because ready
+                        // is still false.
+                        recheckButton.Enabled = true;
+                    }));
+                }
+                catch { }
             }
         }) { IsBackground = true }.Start();
     }
@@ -967,13 +975,18 @@ internal class MainForm : Form, IBackdrop
         // If the download fails, notesText stays null and the drawer shows a message instead.
         try { notesText = Updater.DownloadText(updateUrl + "patchnotes.txt"); } catch { }
 
-        BeginInvoke(new MethodInvoker(delegate()
+        // BeginInvoke throws once the window is closed, and the notes are dropped.
+        try
         {
-            if (notesText != null)
-                notes.SetNotes(PatchNotesParser.Parse(notesText));
-            else
-                notes.SetMessage("Não foi possível carregar o patch notes.");
-        }));
+            BeginInvoke(new MethodInvoker(delegate()
+            {
+                if (notesText != null)
+                    notes.SetNotes(PatchNotesParser.Parse(notesText));
+                else
+                    notes.SetMessage("Não foi possível carregar o patch notes.");
+            }));
+        }
+        catch { }
     }
 
     void OpenSite()

@@ -136,7 +136,7 @@ internal static class Skin {
 	}
 
 	public static Bitmap Strip(string file, bool horizontal, int length, int thickness) {
-		string key = file + "@strip" + length + "x" + thickness;
+		string key = file + "@strip" + (horizontal ? "h" : "v") + length + "x" + thickness;
 		Bitmap cached;
 		if (scaled.TryGetValue(key, out cached)) return cached;
 

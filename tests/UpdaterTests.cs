@@ -205,7 +205,15 @@ public class UpdaterTests {
 			Assert.False(play.Enabled);
 			Assert.Equal("Erro: Lista de arquivos do servidor esta invalida.",
 				Gui.Field(form, "statusText"));
+
+			// Closing the window while a re-check runs must not stop the update on its thread.
+			site.Publish();
+			Write(game, "a.txt", "cccc");
+			lock (site.Requests) site.Requests.Clear();
+			Gui.Click(recheck);
 			form.Close();
+			Assert.True(Gui.Pump(() => site.Requested("/ajustes.txt")));
+			Assert.Equal("aaaa", game.Read("a.txt"));
 		}
 	}
 }
