@@ -20,7 +20,7 @@ internal class MainForm : Form, IBackdrop
 
     public const string WindowTitle = "CalroRia Launcher";
 
-    const int FormWidth = 860, FormHeight = 560;
+    const int FormWidth = Ui.Width, FormHeight = Ui.Height;
     /// <summary>
     /// Ui.StatusBar grown by 2 px above and below. Status updates invalidate this area, and OnPaint
     /// redraws the server, status and progress parts only when the clip touches it.
@@ -190,7 +190,7 @@ internal class MainForm : Form, IBackdrop
         // Loading stops at the first missing number, so fundo1, fundo2 and fundo4 load only two
         // slides.
         for (int i = 1; Skin.Has("fundo" + i + ".jpg"); i++)
-            list.Add(Skin.Cover("fundo" + i + ".jpg", FormWidth, 518, 0.5f, 0f));
+            list.Add(Skin.Cover("fundo" + i + ".jpg", FormWidth, 518, Ui.BackgroundFocusX, Ui.BackgroundFocusY));
         return list.ToArray();
     }
 
@@ -213,14 +213,14 @@ internal class MainForm : Form, IBackdrop
             // above the bottom strip instead of glowing over it.
             const int fadeTop = 300;
             // 553 - 300 = 253 px tall, so the gradient ends exactly where the bottom strip starts.
-            Rectangle fade = new Rectangle(0, fadeTop, FormWidth, 553 - fadeTop);
+            Rectangle fade = new Rectangle(0, fadeTop, FormWidth, Ui.FrameBottom - fadeTop);
             using (LinearGradientBrush b = new LinearGradientBrush(fade,
                 Color.FromArgb(0, 2, 8, 22), Color.FromArgb(120, 2, 8, 22), 90f))
                 g.FillRectangle(b, fade);
 
             // Flat dark strip at the bottom.
             using (SolidBrush b = new SolidBrush(Color.FromArgb(225, 3, 8, 18)))
-                g.FillRectangle(b, 0, 553, FormWidth, 7);
+                g.FillRectangle(b, 0, Ui.FrameBottom, FormWidth, 7);
 
             if (Skin.Has("logo.png"))
                 Skin.Draw(g, "logo.png", Ui.Logo);
@@ -230,7 +230,7 @@ internal class MainForm : Form, IBackdrop
             Bitmap barra = Skin.ThreeSlice("barra-status.png", Ui.StatusBar.Width, Ui.StatusBar.Height, 90, true);
             if (barra != null) g.DrawImageUnscaled(barra, Ui.StatusBar.Location);
             using (LinearGradientBrush b = new LinearGradientBrush(
-                new Rectangle(180, Ui.StatusBar.Y + 26, 1, 34),
+                new Rectangle(Ui.DividerX, Ui.StatusBar.Y + 26, 1, 34),
                 Color.FromArgb(0, Theme.AccentBright),
                 Color.FromArgb(0, Theme.AccentBright), 90f))
             {
@@ -239,7 +239,7 @@ internal class MainForm : Form, IBackdrop
                     Colors = new[] { Color.FromArgb(0, Theme.AccentBright), Color.FromArgb(170, Theme.AccentBright), Color.FromArgb(0, Theme.AccentBright) },
                     Positions = new[] { 0f, 0.5f, 1f }
                 };
-                g.FillRectangle(b, 180, Ui.StatusBar.Y + 26, 1, 34);
+                g.FillRectangle(b, Ui.DividerX, Ui.StatusBar.Y + 26, 1, 34);
             }
 
             trackArt = Skin.ThreeSlice("progresso-trilho.png", Ui.Track.Width, Ui.Track.Height, 70, true);
@@ -257,25 +257,24 @@ internal class MainForm : Form, IBackdrop
     // Window frame: borders 5px thick and a corner piece in each corner.
     void DrawFrame(Graphics g)
     {
-        const int X = 120, Y = 120;
         // 120 / 400 = 0.3 scales the corner art's offsets to the 120 px corner size.
-        const float scale = X / 400f;
-        int Ty = (int)Math.Round(50 * scale);   // -> 15
-        int My = (int)Math.Round(11 * scale);   // ->  3
+        const float scale = Ui.CornerSize / 400f;
+        int topOverhang = (int)Math.Round(50 * scale);    // -> 15
+        int sideOverhang = (int)Math.Round(11 * scale);   // ->  3
 
-        Bitmap hBorder = Skin.Strip("borda-h.png", true, FormWidth - X, 5);
+        Bitmap hBorder = Skin.Strip("borda-h.png", true, FormWidth - Ui.CornerSize, 5);
         Bitmap vBorder = Skin.Strip("borda-v.png", false, 513, 5);
-        if (hBorder != null) { g.DrawImageUnscaled(hBorder, X / 2, 38); g.DrawImageUnscaled(hBorder, X / 2, 551); }
-        if (vBorder != null) { g.DrawImageUnscaled(vBorder, 1, 40); g.DrawImageUnscaled(vBorder, 854, 40); }
+        if (hBorder != null) { g.DrawImageUnscaled(hBorder, Ui.CornerSize / 2, 38); g.DrawImageUnscaled(hBorder, Ui.CornerSize / 2, 551); }
+        if (vBorder != null) { g.DrawImageUnscaled(vBorder, 1, Ui.FrameTop); g.DrawImageUnscaled(vBorder, 854, Ui.FrameTop); }
 
         // Corner pieces, 120x120, drawn in the four corners (mirrored for the
         // other corners).
-        Bitmap corner = Skin.Get("canto-se.png", X, X);
+        Bitmap corner = Skin.Get("canto-se.png", Ui.CornerSize, Ui.CornerSize);
         if (corner != null)
         {
             // Resolves to left x 0, right x 740, top y 25 and bottom y 449.
-            int xEsq = 3 - My, xDir = 856 + My - X + 1;
-            int yTop = 40 - Ty, yBot = 553 + Ty - X + 1;
+            int xEsq = Ui.FrameLeft - sideOverhang, xDir = Ui.FrameRight + sideOverhang - Ui.CornerSize + 1;
+            int yTop = Ui.FrameTop - topOverhang, yBot = Ui.FrameBottom + topOverhang - Ui.CornerSize + 1;
             using (Bitmap direita = (Bitmap)corner.Clone())
             using (Bitmap esquerda = (Bitmap)corner.Clone())
             using (Bitmap inferior = (Bitmap)corner.Clone())
@@ -301,7 +300,7 @@ internal class MainForm : Form, IBackdrop
             g.CompositingMode = CompositingMode.SourceCopy;
             using (SolidBrush b = new SolidBrush(Theme.Background))
                 g.FillRectangle(b, 0, 0, FormWidth, FormHeight);
-            if (slides.Length > 0) g.DrawImageUnscaled(slides[slide], 0, 42);
+            if (slides.Length > 0) g.DrawImageUnscaled(slides[slide], 0, Ui.ArtTop);
             // Back to blending for the incoming slide and the overlay.
             g.CompositingMode = CompositingMode.SourceOver;
 
@@ -317,7 +316,7 @@ internal class MainForm : Form, IBackdrop
                 using (ImageAttributes ia = new ImageAttributes())
                 {
                     ia.SetColorMatrix(m);
-                    g.DrawImage(slides[nextSlide], new Rectangle(0, 42, FormWidth, 518),
+                    g.DrawImage(slides[nextSlide], new Rectangle(0, Ui.ArtTop, FormWidth, 518),
                         0, 0, FormWidth, 518, GraphicsUnit.Pixel, ia);
                 }
             }
@@ -763,7 +762,7 @@ internal class MainForm : Form, IBackdrop
             g.FillEllipse(b, r.X + 2, r.Y + 1, 4, 3);
 
         int mid = r.Y + r.Height / 2;
-        TextRenderer.DrawText(g, label, Theme.Server, new Rectangle(52, mid - 10, 122, 20), count, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+        TextRenderer.DrawText(g, label, Theme.Server, new Rectangle(Ui.ServerTextX, mid - 10, 122, 20), count, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
 
         string num, after;
         // Online with players still at -1 falls to the next branch and shows a dash.
@@ -793,7 +792,7 @@ internal class MainForm : Form, IBackdrop
             if (people != null) g.DrawImageUnscaled(people, Ui.PeopleIcon.Location);
         }
 
-        int px = 222;
+        int px = Ui.PlayersX;
         int limit = Ui.StatusText.X - 14;
         if (num.Length > 0)
         {

@@ -244,8 +244,8 @@ internal class PatchNotesView : Control {
 					y += s.Height + 8;
 					continue;
 				}
-				// 82 is TagWidth 74 plus the 8 px gap also subtracted in contentW.
-				const int contentX = 82;
+				// TagWidth plus the 8 px gap also subtracted in contentW.
+				const int contentX = TagWidth + 8;
 				int contentW = textW - TagWidth - 8;
 				int textH = TextRenderer.MeasureText(g, item.Text, Theme.Body,
 					new Size(contentW, 0), flags).Height;
