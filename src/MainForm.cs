@@ -834,11 +834,11 @@ internal class MainForm : Form, IBackdrop
             int seg = fillArea.Width / 4;
             double phase = (DateTime.Now - indeterminateSince).TotalMilliseconds % 1600 / 1600.0;
             int x = (int)((fillArea.Width + seg) * phase) - seg;
-            Rectangle letter = Rectangle.Intersect(new Rectangle(0, 0, fillArea.Width, fillArea.Height),
+            Rectangle slice = Rectangle.Intersect(new Rectangle(0, 0, fillArea.Width, fillArea.Height),
                 new Rectangle(x, 0, seg, fillArea.Height));
-            if (letter.Width > 0)
-                g.DrawImage(fillArt, new Rectangle(fillArea.X + letter.X, fillArea.Y, letter.Width, letter.Height),
-                    letter, GraphicsUnit.Pixel);
+            if (slice.Width > 0)
+                g.DrawImage(fillArt, new Rectangle(fillArea.X + slice.X, fillArea.Y, slice.Width, slice.Height),
+                    slice, GraphicsUnit.Pixel);
             return;
         }
 

@@ -109,7 +109,7 @@ internal static class Skin {
 
 		float scale = h / (float)src.Height;
 		int cap = (int)Math.Round(capSrc * scale);
-		int middleStretch = w - 2 * cap;
+		int middleWidth = w - 2 * cap;
 
 		cached = new Bitmap(w, h, PixelFormat.Format32bppPArgb);
 		using (Graphics g = Graphics.FromImage(cached)) {
@@ -120,14 +120,14 @@ internal static class Skin {
 				g.DrawImageUnscaled(right, w - cap, 0);
 			}
 
-			int naturalWidth = (int)Math.Round(middleStretch / scale);
+			int naturalWidth = (int)Math.Round(middleWidth / scale);
 			int innerWidth = src.Width - 2 * capSrc;
 			// Unless stretchMiddle is set, a middle that needs no more than the source interior
 			// uses a centred slice at natural scale. Otherwise the whole interior is stretched.
 			Rectangle middle = (!stretchMiddle && naturalWidth <= innerWidth)
 				? new Rectangle(capSrc + (innerWidth - naturalWidth) / 2, 0, naturalWidth, src.Height)
 				: new Rectangle(capSrc, 0, innerWidth, src.Height);
-			using (Bitmap mid = Resize(src, middle, middleStretch, h)) {
+			using (Bitmap mid = Resize(src, middle, middleWidth, h)) {
 				g.DrawImageUnscaled(mid, cap, 0);
 			}
 		}

@@ -280,10 +280,10 @@ internal class Updater
 
     private void ApplyTweaks()
     {
-        string manifest;
+        string tweaks;
         try
         {
-            manifest = DownloadText(baseUrl + "ajustes.txt");
+            tweaks = DownloadText(baseUrl + "ajustes.txt");
         }
         catch (WebException) { return; }
 
@@ -292,7 +292,7 @@ internal class Updater
         if (File.Exists(doneFile)) done.UnionWith(File.ReadAllLines(doneFile));
 
         bool changed = false;
-        foreach (string raw in manifest.Split('\n'))
+        foreach (string raw in tweaks.Split('\n'))
         {
             string line = raw.Trim();
             if (line.Length == 0 || line.StartsWith("//")) continue;
