@@ -19,7 +19,7 @@ internal static class ClientIni
     public static string Get(string path, string section, string key)
     {
         if (!File.Exists(path)) return null;
-        var current = (string)null;
+        string current = null;
         foreach (var line in File.ReadAllLines(path, Ansi))
         {
             var m = Regex.Match(line, @"^\s*\[(.+?)\]");
@@ -36,7 +36,7 @@ internal static class ClientIni
     {
         var lines = new System.Collections.Generic.List<string>(
             File.Exists(path) ? File.ReadAllLines(path, Ansi) : new string[0]);
-        var current = (string)null;
+        string current = null;
         int appendAt = -1;
         for (int i = 0; i < lines.Count; i++)
         {

@@ -63,7 +63,7 @@ class ThemedButton : ThemedControl
             if (Kind == ButtonKind.Primary)
             {
                 var top = !Enabled ? Theme.Disabled : pressed ? Theme.Accent : hover ? Color.FromArgb(255, 214, 128) : Theme.AccentBright;
-                var bottom = !Enabled ? Theme.Disabled : pressed ? Theme.AccentDeep : Theme.AccentDeep;
+                var bottom = !Enabled ? Theme.Disabled : Theme.AccentDeep;
                 // An angle of 90 degrees runs the gradient from top to bottom.
                 using (var brush = new LinearGradientBrush(ClientRectangle, top, bottom, 90f))
                     g.FillPath(brush, path);

@@ -314,7 +314,7 @@ internal class Updater
         if (changed)
         {
             // If this write fails, the same tweaks are applied again on the next run.
-            try { File.WriteAllLines(doneFile, new List<string>(done).ToArray()); }
+            try { File.WriteAllLines(doneFile, done); }
             catch { }
         }
     }
