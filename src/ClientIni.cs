@@ -3,11 +3,11 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 
-// client.ini do cliente, lido e gravado em ANSI (Encoding.Default).
+// Settings.ini do cliente, lido e gravado em ANSI (Encoding.Default).
 internal static class ClientIni
 {
     /// <summary>
-    /// Fallback user name, kept as written; nothing in this file reads it.
+    /// Login user filled in where Settings.ini names none.
     /// </summary>
     public const string DefaultUser = "john doe";
 

@@ -519,7 +519,7 @@ internal class MainForm : Form, IBackdrop
         // Login-screen user, stored in Settings.ini; the field takes 10 characters.
         AddSettingLabel(panel, "Usuário no login do jogo", y);
         string currentUser = ClientIni.Get(ClientIniPath, "AutoLogin", "User");
-        loginUser.Text = string.IsNullOrEmpty(currentUser) ? "john doe" : currentUser;
+        loginUser.Text = string.IsNullOrEmpty(currentUser) ? ClientIni.DefaultUser : currentUser;
         loginUser.MaxLength = 10;
         loginUser.BorderStyle = BorderStyle.FixedSingle;
         loginUser.BackColor = Theme.PanelRaised;
@@ -593,7 +593,7 @@ internal class MainForm : Form, IBackdrop
                 if (string.IsNullOrEmpty(ClientIni.Get(ClientIniPath, "AutoLogin", "User")))
                 {
                     // Quoted the same way SaveSettings writes the user.
-                    ClientIni.Set(ClientIniPath, "AutoLogin", "User", "\"john doe\"");
+                    ClientIni.Set(ClientIniPath, "AutoLogin", "User", "\"" + ClientIni.DefaultUser + "\"");
                     ClientIni.Set(ClientIniPath, "AutoLogin", "SaveData", "1");
                 }
                 key.SetValue("ClientDefaults16", 1, Microsoft.Win32.RegistryValueKind.DWord);
