@@ -59,7 +59,7 @@ internal sealed class Site : IDisposable {
 	}
 
 	/// <summary>
-	/// Puts a file under files/ and lists it in the manifest; text null lists it without the file.
+	/// Puts a file under files/ and lists it in the manifest; keep marks it as kept once present.
 	/// </summary>
 	public void Add(string path, string text, bool keep = false) {
 		byte[] data = Encoding.UTF8.GetBytes(text);
